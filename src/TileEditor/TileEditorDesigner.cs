@@ -1,0 +1,17 @@
+using System.Windows.Forms;
+using System.Windows.Forms.Design;
+using System.Drawing.Design;
+
+namespace Teltavik.TileEditor
+{
+    public class TileEditorDesigner : ControlDesigner
+    {
+        public override SelectionRules SelectionRules
+        {
+            get
+            {
+                return SelectionRules.None;
+            }
+        }
+    }
+}
