@@ -4,7 +4,7 @@ using System.Drawing.Design;
 
 namespace Teltavik.TileEditor
 {
-    public class TileEditorDesigner : ControlDesigner
+    public partial class TileEditorDesigner : ScrollableControlDesigner
     {
         public override SelectionRules SelectionRules
         {

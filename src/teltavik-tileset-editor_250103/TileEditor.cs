@@ -89,7 +89,7 @@ namespace Teltavik.TileEditor {
     /// <summary>
     /// Designer that hides properties the tile editor does not support.
     /// </summary>
-    internal class TileEditorDesigner : ScrollableControlDesigner {
+    public partial class TileEditorDesigner : ScrollableControlDesigner {
         protected override void PreFilterProperties(IDictionary properties) {
             properties.Remove("BackgroundImage");
             properties.Remove("BackgroundImageLayout");
