@@ -1,6 +1,9 @@
+using System;
+
 namespace Teltavik.TileEditor
 {
 
+	[Serializable]
 	public struct Tile
 	{
 

@@ -1,3 +1,4 @@
+using System;
 using System.Drawing;
 using System.Windows.Forms;
 using System.Collections.Generic;
@@ -5,9 +6,11 @@ using System.Collections.Generic;
 namespace Teltavik.TileEditor
 {
 
+	[Serializable]
 	public class TileBlock : List<Tile>
 	{
 
+		[NonSerialized]
 		private TileEditor mEditor;
 
 		public TileBlock(TileEditor parent)

@@ -1,8 +1,10 @@
+using System;
 using System.Drawing;
 
 namespace Teltavik.TileEditor
 {
 
+	[Serializable]
 	public struct TilePoint
 	{
 
