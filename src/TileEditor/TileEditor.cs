@@ -632,6 +632,7 @@ namespace Teltavik.TileEditor
                 if (handler != null)
                 {
                     TilePoint first = GetTileFromXY(e.X, e.Y);
+                    if (first.X < 0 || first.Y < 0) return;
 
                     if (mAllowSelect && e.Button == MouseButtons.Left)
                     {
