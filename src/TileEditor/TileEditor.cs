@@ -860,13 +860,13 @@ namespace Teltavik.TileEditor
 								new float[] {0, -1, 0, 0, 0},
 								new float[] {0,  0, -1, 0, 0},
 								new float[] {0,  0,  0, 1, 0},
-								new float[] {0 ,0 ,0, 0, 1}};
+								new float[] {1 ,1 ,1, 0, 1}};
 
             ColorMatrix clrMatrix = new ColorMatrix(ptsArray);
             attr.SetColorMatrix(clrMatrix);
 
             Bitmap temp = new Bitmap(oldimg.Width, oldimg.Height, PixelFormat.Format32bppArgb);
-            temp.SetResolution(oldimg.HorizontalResolution, oldimg.VerticalResolution);
+            if (oldimg.HorizontalResolution > 0) temp.SetResolution(oldimg.HorizontalResolution, oldimg.VerticalResolution);
 
             Graphics g = Graphics.FromImage(temp);
 
