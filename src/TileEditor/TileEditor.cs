@@ -629,28 +629,28 @@ namespace Teltavik.TileEditor
             {
                 EventHandler<MouseTileEventArgs> handler = MouseDown;
 
-                if (handler != null)
+                TilePoint first = GetTileFromXY(e.X, e.Y);
+                if (first.X < 0 || first.Y < 0) return;
+
+                if (mAllowSelect && e.Button == MouseButtons.Left)
                 {
-                    TilePoint first = GetTileFromXY(e.X, e.Y);
-                    if (first.X < 0 || first.Y < 0) return;
+                    mStartSelection = first;
 
-                    if (mAllowSelect && e.Button == MouseButtons.Left)
+                    if (!mAddSelection)
                     {
-                        mStartSelection = first;
-
-                        if (!mAddSelection)
-                        {
-                            UnselectAll();
-                            SelectTile(first);
-                        }
-                        else
-                        {
-                            ToggleSelectTile(first);
-                        }
-
-                        SaveSelectedTiles();
+                        UnselectAll();
+                        SelectTile(first);
+                    }
+                    else
+                    {
+                        ToggleSelectTile(first);
                     }
 
+                    SaveSelectedTiles();
+                }
+
+                if (handler != null)
+                {
                     handler(this, new MouseTileEventArgs(e, first, mAllowSelect));
                 }
             }
