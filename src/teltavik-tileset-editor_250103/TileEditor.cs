@@ -91,6 +91,7 @@ namespace Teltavik.TileEditor {
     /// </summary>
     public partial class TileEditorDesigner : ScrollableControlDesigner {
         protected override void PreFilterProperties(IDictionary properties) {
+            base.PreFilterProperties(properties);
             properties.Remove("BackgroundImage");
             properties.Remove("BackgroundImageLayout");
             properties.Remove("BorderStyle");

@@ -282,7 +282,6 @@ namespace Teltavik.TileEditor.Tests
         {
             HostEditor editor = new HostEditor(6, 6, 1);
             editor.AllowSelect = true;
-            editor.MouseDown += delegate { };
             editor.SelectTile(5, 5);
 
             editor.Control(true);
@@ -478,6 +477,8 @@ namespace Teltavik.TileEditor.Tests
             Assert.Equal("Grid", properties["MapSize"].Category);
             Assert.Equal("Appearance", properties["ScrollBars"].Category);
             Assert.Equal("Behavior", properties["HighlightTileUnderMouse"].Category);
+            properties["Visible"].SetValue(editor, false);
+            Assert.True(editor.Visible);
             Assert.NotNull(new ToolboxBitmapAttribute(typeof(TileEditor)).GetImage(typeof(TileEditor)));
             surface.Dispose();
         }
