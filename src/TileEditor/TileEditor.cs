@@ -364,6 +364,7 @@ namespace Teltavik.TileEditor
                 mOldMapSize = new TilePoint(mMapWidth, mMapHeight, mMapLayers);
             }
 
+            SaveSelectedTiles();
             CreateMemoryImage();
             RepaintAllTiles();
 

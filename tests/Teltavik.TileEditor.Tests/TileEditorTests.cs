@@ -307,6 +307,10 @@ namespace Teltavik.TileEditor.Tests
 
             Assert.Equal(0, downs);
             Assert.Equal(new TilePoint[] { P(2, 2, 0) }, editor.SelectedTiles);
+
+            editor.Mouse("move", HostEditor.Centre(2, 2), MouseButtons.None);
+            editor.Mouse("down", new Point(120, 30), MouseButtons.Left);
+            editor.Mouse("move", HostEditor.Centre(1, 1), MouseButtons.Left);
         }
 
         // Job 7
