@@ -1,9 +1,7 @@
 using System;
-using System.Collections;
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
-using System.Windows.Forms.Design;
 
 
 namespace Teltavik.TileEditor {
@@ -83,21 +81,6 @@ namespace Teltavik.TileEditor {
 
         public bool Selecting {
             get { return mSelecting; }
-        }
-    }
-
-    /// <summary>
-    /// Designer that hides properties the tile editor does not support.
-    /// </summary>
-    public partial class TileEditorDesigner : ScrollableControlDesigner {
-        protected override void PreFilterProperties(IDictionary properties) {
-            base.PreFilterProperties(properties);
-            properties.Remove("BackgroundImage");
-            properties.Remove("BackgroundImageLayout");
-            properties.Remove("BorderStyle");
-            properties.Remove("Font");
-            properties.Remove("ForeColor");
-            properties.Remove("RightToLeft");
         }
     }
 }
