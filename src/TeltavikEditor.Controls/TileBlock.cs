@@ -90,8 +90,8 @@ namespace Teltavik.TileEditor
 
 		public static void PasteTiles(TileBlock block)
 		{
-			if ((Clipboard.ContainsData("TileFormat"))) {
-				TileBlock pasted = ((TileBlock)(Clipboard.GetData("TileFormat")));
+			if (Clipboard.ContainsData("TileFormat")) {
+				TileBlock pasted = (TileBlock)Clipboard.GetData("TileFormat");
 				if (block != null && pasted != null && !ReferenceEquals(pasted, block)) {
 					block.Clear();
 					block.AddRange(pasted);

@@ -153,8 +153,7 @@ namespace Teltavik.TileEditor
                 {
                     for (int z = 0; z < mMapLayers; z++)
                     {
-                        TilePoint pt = new TilePoint(x, y, 0);
-                        pt.Z = z;
+                        TilePoint pt = new TilePoint(x, y, z);
 
                         this.AddTileToUndoGroup(new UndoTile(pt, this[pt]));
                     }
@@ -481,23 +480,22 @@ namespace Teltavik.TileEditor
 
         public TilePoint GetTileFromXY(int x, int y)
         {
-            TilePoint TileValue;
-            TileValue = new TilePoint();
+            TilePoint tile = new TilePoint();
 
-            TileValue.X = (mLeft + x) / ((mTileWidth + mTileSpacing));
-            TileValue.Y = (mTop + y) / ((mTileHeight + mTileSpacing));
+            tile.X = (mLeft + x) / (mTileWidth + mTileSpacing);
+            tile.Y = (mTop + y) / (mTileHeight + mTileSpacing);
 
-            if (TileValue.X >= mMapWidth)
+            if (tile.X >= mMapWidth)
             {
-                TileValue.X = -1;
+                tile.X = -1;
             }
 
-            if (TileValue.Y >= MapHeight)
+            if (tile.Y >= MapHeight)
             {
-                TileValue.Y = -1;
+                tile.Y = -1;
             }
 
-            return TileValue;
+            return tile;
         }
 
         public int[] GetTileLayers(TilePoint tp)
